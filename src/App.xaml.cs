@@ -61,11 +61,11 @@ namespace MelleVio
 
             // While IsUpgrade is false, Upgrade pulls values from the previous version's settings.
             // Setting the flag and saving stops this from running again on later starts.
-            if (!Settings.Default.IsUpgrade)
+            if (!MelleVio.Properties.Settings.Default.IsUpgrade)
             {
                 //バージョンアップ
-                Settings.Default.Upgrade();
-                Settings.Default.IsUpgrade = true;
+                MelleVio.Properties.Settings.Default.Upgrade();
+                MelleVio.Properties.Settings.Default.IsUpgrade = true;
 
                 // Version1.1.0.0以前のサーバリスト引き継ぎ処理
                 try
@@ -82,7 +82,7 @@ namespace MelleVio
                 }
                 catch { }
 
-                Settings.Default.Save();
+                MelleVio.Properties.Settings.Default.Save();
             }
         }
 

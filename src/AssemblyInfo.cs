@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Resources;
+using System.Runtime.CompilerServices;
 using MelleVio;
 
 //
@@ -36,3 +37,4 @@ using MelleVio;
                                VersionStrings.PRODUCT_BUILD)]
 
 [assembly: NeutralResourcesLanguageAttribute("ja-JP")]
+[assembly: InternalsVisibleTo("MelleVio.Tests")]

@@ -89,7 +89,7 @@ namespace MelleVio.Classes
             df.fWide = true;
 
             Marshal.StructureToPtr(df, hPtr, true);
-            Marshal.Copy(s, 0, new IntPtr(hPtr.ToInt32() + df.pFiles), s.Length);
+            Marshal.Copy(s, 0, new IntPtr(hPtr.ToInt64() + df.pFiles), s.Length);
 
             // The target window is looked up by class name. PostMessage returns without waiting,
             // so the block has to stay allocated after this method returns.

@@ -67,7 +67,7 @@ namespace MelleVio.Controls
                 tb.Margin = new Thickness(10);
             
                 var dt = item.UpdateDate.ToDateTimeDef(DateTime.MinValue);
-                tb.Text = string.Format("{0}\r\n{1}", si.FileName, dt.ToString("yyyy/MM/dd\r\nhh:mm:ss"));
+                tb.Text = string.Format("{0}\r\n{1}", si.FileName, dt.ToString("yyyy/MM/dd\r\nHH:mm:ss"));
 
                 Children.Add(tb);
             }
