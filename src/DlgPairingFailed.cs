@@ -11,12 +11,7 @@ namespace MelleVio
     {
         public DlgPairingFailed(string password)
         {
-            Text = "新規追加";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(440, 120);
+            License.Common.SetupDialog(this, "新規追加", 440, 120);
 
             Label lblMessage = new Label();
             lblMessage.Location = new Point(12, 12);

@@ -72,7 +72,7 @@ namespace MelleVio.License
         }
 
         /// <summary>
-        /// 大きさ固定のダイアログにする（ライセンス周りとバージョン情報の画面で共通）
+        /// 大きさ固定のダイアログにする（ライセンス周り・バージョン情報・ペアリング失敗の画面で共通）
         /// </summary>
         internal static void SetupDialog(Form form, string title, int width, int height)
         {
