@@ -40,10 +40,9 @@ namespace MelleVio.License
                 return;
             }
 
-            Settings.PerMachine.UserName = userName;
             Settings.PerMachine.RegistrationNo = registrationNo;
 
-            // サーバが登録番号を認めなければ、登録番号を消してお試し版に戻す
+            // サーバが登録番号を認めなければ、登録番号を消してお試し版に戻す（ユーザー名は認めたときだけ保存する）
             UpdateChecker.UpdateResult result = UpdateChecker.UpdateCheck(true);
             if (result == UpdateChecker.UpdateResult.Invalid || result == UpdateChecker.UpdateResult.Error)
             {
@@ -51,6 +50,7 @@ namespace MelleVio.License
                 MessageBox.Show("ライセンス登録に失敗しました。", Text);
                 return;
             }
+            Settings.PerMachine.UserName = userName;
             DialogResult = DialogResult.OK;
         }
     }
