@@ -48,6 +48,7 @@ namespace MelleVio
                     SetForegroundWindow(p.MainWindowHandle);
                     // 現在のアプリケーション終了
                     Shutdown();
+                    return;
                 }
             }
 

@@ -685,7 +685,7 @@ namespace MelleVio
             }
             // An empty file array passes the loop, but DoUpload ignores an empty array and opens
             // the uploader without starting a transfer.
-            e.Effects = DragDropEffects.Move;
+            e.Effects = DragDropEffects.Copy;
             e.Handled = true;
         }
 		#endregion 

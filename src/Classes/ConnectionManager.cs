@@ -19,7 +19,7 @@ namespace MelleVio.Classes
         private ObservableCollection<Connection> _Connections = new ObservableCollection<Connection>();
         private bool _Available;
         private List<Connection> _AddNewActions = new List<Connection>();
-        private bool _AboatConnection;
+        private CancellationTokenSource _AboatConnection = new CancellationTokenSource();
         private string _DefaultPassword = "";
 
         private ConnectionManager()
@@ -163,14 +163,14 @@ namespace MelleVio.Classes
         public void AbortConnection()
         {
             Broadcaster.AbortBroadcast();
-            this._AboatConnection = true;
+            this._AboatConnection.Cancel();
         }
 
         public bool StartConnection(Connection connection, Window owner, Action<Connection> callback, Action<Connection> connectionFailedCallback, Action<Connection> pairingFailedCallback)
         {
 
             this.Available = false;
-            _AboatConnection = false;
+            _AboatConnection = new CancellationTokenSource();
 
             if (connection.IsPairing)
             {
@@ -225,6 +225,8 @@ namespace MelleVio.Classes
 
         private void SendPinger(Window owner, Connection connection, Action<Connection> callback, Action<Connection> connectionFailedCallback)
         {
+            // 接続ごとに中断フラグを持ち、新しい接続が始まった後は古い接続の結果を伝えない
+            CancellationTokenSource abort = _AboatConnection;
             Thread t = new Thread(() =>
             {
                 int timeout = Properties.Settings.Default.ConnectionTimeOut;
@@ -233,11 +235,14 @@ namespace MelleVio.Classes
 
                 while (true)
                 {
-                    if (_AboatConnection)
+                    if (abort.IsCancellationRequested)
                     {
                         owner.Dispatcher.Invoke(() =>
                         {
-                            connectionFailedCallback(null);
+                            if (abort == _AboatConnection)
+                            {
+                                connectionFailedCallback(null);
+                            }
                         });
                         break;
 
@@ -245,7 +250,7 @@ namespace MelleVio.Classes
 
                     try
                     {
-                        var req = (HttpWebRequest)HttpWebRequest.Create(new Uri(String.Format("{0}/?action=pinger&password={1}", connection.Url, connection.Password)));
+                        var req = (HttpWebRequest)HttpWebRequest.Create(new Uri(String.Format("{0}/?action=pinger&password={1}", connection.Url, Uri.EscapeDataString(connection.Password))));
                         req.Timeout = timeout / 10;
                         using (var res = req.GetResponse())
                         using (var stream = res.GetResponseStream())
@@ -256,8 +261,11 @@ namespace MelleVio.Classes
                                 this.Available = true;
                                 owner.Dispatcher.Invoke(() =>
                                 {
-                                    _AboatConnection = true;
-                                    callback(connection);
+                                    abort.Cancel();
+                                    if (abort == _AboatConnection)
+                                    {
+                                        callback(connection);
+                                    }
                                 });
                                 break;
                             }
@@ -268,11 +276,14 @@ namespace MelleVio.Classes
                     Thread.Sleep(wait);
                     TimeSpan tp = DateTime.Now - start;
 
-                    if (_AboatConnection)
+                    if (abort.IsCancellationRequested)
                     {
                         owner.Dispatcher.Invoke(() =>
                         {
-                            connectionFailedCallback(null);
+                            if (abort == _AboatConnection)
+                            {
+                                connectionFailedCallback(null);
+                            }
                         });
                         break;
 

@@ -94,7 +94,10 @@ namespace MelleVio.Classes
                 rk = Registry.LocalMachine.OpenSubKey(
                         @"Software\Wow6432Node\MELVOFEN,Inc.\CaptMovie", false);
             }
-            filePath = Common.ReadStringDef(rk, "AppPath", filePath);
+            using (rk)
+            {
+                filePath = Common.ReadStringDef(rk, "AppPath", filePath);
+            }
 
             return filePath;
         }
@@ -131,7 +134,7 @@ namespace MelleVio.Classes
                 var fs = Directory.GetFiles(folder);
 
                 // The keys under Selected are the indexes 0, 1, 2 and so on. A file whose copy
-                // fails leaves its number unwritten, so the sequence can have gaps.
+                // fails leaves its number unwritten and makes the result false.
                 for (int i = 0; i < fs.Length; i++)
                 {
                     try
@@ -145,7 +148,8 @@ namespace MelleVio.Classes
                     }
                     catch
                     {
-                        //逃げる
+                        //コピーできないファイルがあれば成功にしない
+                        res = false;
                     }
                 }
             }
@@ -334,13 +338,16 @@ namespace MelleVio.Classes
                 using (Process p = System.Diagnostics.Process.Start(captPath, "\"" + _TargetDir + "\""))
                 {
                     //起動が終わって同期処理出来るようになるまで
-                    while (p.MainWindowHandle == IntPtr.Zero && !p.HasExited)
+                    while (!p.HasExited && p.MainWindowHandle == IntPtr.Zero)
                     {
                         System.Threading.Thread.Sleep(1);
                         p.Refresh();
                     }
 
-                    DropToCaptMovie.DropFile(p.MainWindowHandle, download);
+                    if (!p.HasExited)
+                    {
+                        DropToCaptMovie.DropFile(p.MainWindowHandle, download);
+                    }
                     // This blocks the UI thread until the editor closes, and the window stays
                     // minimized and off the taskbar meanwhile.
                     p.WaitForExit();

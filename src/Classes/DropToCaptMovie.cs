@@ -91,9 +91,9 @@ namespace MelleVio.Classes
             Marshal.StructureToPtr(df, hPtr, true);
             Marshal.Copy(s, 0, new IntPtr(hPtr.ToInt64() + df.pFiles), s.Length);
 
-            // The target window is looked up by class name. PostMessage returns without waiting,
-            // so the block has to stay allocated after this method returns.
-            DropToCaptMovie.PostMessage(DropToCaptMovie.FindWindow("TfrmCaptMovie", null), DropToCaptMovie.WM_DROPFILES, hPtr, IntPtr.Zero);
+            // PostMessage returns without waiting, so the block has to stay allocated after this
+            // method returns.
+            DropToCaptMovie.PostMessage(hWnd, DropToCaptMovie.WM_DROPFILES, hPtr, IntPtr.Zero);
         }
     }
 }
