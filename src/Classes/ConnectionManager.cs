@@ -258,12 +258,12 @@ namespace MelleVio.Classes
                         {
                             if (reader.ReadToEnd() == "OK")
                             {
-                                this.Available = true;
                                 owner.Dispatcher.Invoke(() =>
                                 {
                                     abort.Cancel();
                                     if (abort == _AboatConnection)
                                     {
+                                        this.Available = true;
                                         callback(connection);
                                     }
                                 });
