@@ -254,7 +254,7 @@ namespace MelleVio
                 DoSetting();
                 if (e.RemovedItems.Count > 0)
                 {
-                    CmbConnection.SelectedItem = (Connection)e.RemovedItems[0];
+                    CmbConnection.SelectedItem = e.RemovedItems[0];
                 }
                 else
                 {

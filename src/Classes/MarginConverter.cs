@@ -32,12 +32,12 @@ namespace MelleVio.Classes
             {
                 ratio = img.Height / img.Width;
                 left = 15.0;
-                top = 15.0 + ( ( (double)size - (double)size * ratio ) / 2.0 );
+                top = 15.0 + ( ( size - size * ratio ) / 2.0 );
             }
             else
             {
                 ratio = img.Width / img.Height;
-                left = 15.0 + ( ( (double)size - (double)size * ratio ) / 2.0 );
+                left = 15.0 + ( ( size - size * ratio ) / 2.0 );
                 top = 15.0;
             }
 

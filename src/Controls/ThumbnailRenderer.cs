@@ -101,7 +101,7 @@ namespace MelleVio.Controls
             // Each set adds another checkbox, so this should be set once per renderer.
             set
             {
-                _Item.Thumbnail = (System.Windows.Media.Imaging.BitmapImage)value;
+                _Item.Thumbnail = value;
                 //さらにさらにiconその２を配置
                 InitThumbnailImage();
             }
