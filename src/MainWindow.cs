@@ -736,8 +736,8 @@ namespace MelleVio
 					    if(ConnectionManager.Connection.CurrentConnection == connectionToRemove)
 						{
 							string message = string.Format(Properties.Resources.は現在接続中です, connectionToRemove.Name);
-							MessageBoxResult result2 = MessageBox.Show(message, "", MessageBoxButton.OKCancel);
-							if(result2 == MessageBoxResult.OK)
+							MessageBoxResult result = MessageBox.Show(message, "", MessageBoxButton.OKCancel);
+							if(result == MessageBoxResult.OK)
 							{
                                 InitDisp();
 								ConnectionManager.Connection.RemoveConnection(connectionToRemove);
@@ -747,8 +747,8 @@ namespace MelleVio
 						else
 						{
 							string message = string.Format(Properties.Resources.を削除します, connectionToRemove.Name);
-							MessageBoxResult result2 = MessageBox.Show(message, "", MessageBoxButton.OKCancel);
-							if(result2 == MessageBoxResult.OK)
+							MessageBoxResult result = MessageBox.Show(message, "", MessageBoxButton.OKCancel);
+							if(result == MessageBoxResult.OK)
 							{
 								ConnectionManager.Connection.RemoveConnection(connectionToRemove);
 								ConnectionManager.Connection.Save();
