@@ -19,7 +19,7 @@ namespace MelleVio.Classes
         private ObservableCollection<Connection> _Connections = new ObservableCollection<Connection>();
         private bool _Available;
         private List<Connection> _AddNewActions = new List<Connection>();
-        private CancellationTokenSource _AboatConnection = new CancellationTokenSource();
+        private CancellationTokenSource _AbortConnection = new CancellationTokenSource();
         private string _DefaultPassword = "";
 
         private ConnectionManager()
@@ -163,14 +163,14 @@ namespace MelleVio.Classes
         public void AbortConnection()
         {
             Broadcaster.AbortBroadcast();
-            this._AboatConnection.Cancel();
+            this._AbortConnection.Cancel();
         }
 
         public bool StartConnection(Connection connection, Window owner, Action<Connection> callback, Action<Connection> connectionFailedCallback, Action<Connection> pairingFailedCallback)
         {
 
             this.Available = false;
-            _AboatConnection = new CancellationTokenSource();
+            _AbortConnection = new CancellationTokenSource();
 
             if (connection.IsPairing)
             {
@@ -226,7 +226,7 @@ namespace MelleVio.Classes
         private void SendPinger(Window owner, Connection connection, Action<Connection> callback, Action<Connection> connectionFailedCallback)
         {
             // 接続ごとに中断フラグを持ち、新しい接続が始まった後は古い接続の結果を伝えない
-            CancellationTokenSource abort = _AboatConnection;
+            CancellationTokenSource abort = _AbortConnection;
             Thread t = new Thread(() =>
             {
                 int timeout = Properties.Settings.Default.ConnectionTimeOut;
@@ -239,7 +239,7 @@ namespace MelleVio.Classes
                     {
                         owner.Dispatcher.Invoke(() =>
                         {
-                            if (abort == _AboatConnection)
+                            if (abort == _AbortConnection)
                             {
                                 connectionFailedCallback(null);
                             }
@@ -261,7 +261,7 @@ namespace MelleVio.Classes
                                 owner.Dispatcher.Invoke(() =>
                                 {
                                     abort.Cancel();
-                                    if (abort == _AboatConnection)
+                                    if (abort == _AbortConnection)
                                     {
                                         this.Available = true;
                                         callback(connection);
@@ -280,7 +280,7 @@ namespace MelleVio.Classes
                     {
                         owner.Dispatcher.Invoke(() =>
                         {
-                            if (abort == _AboatConnection)
+                            if (abort == _AbortConnection)
                             {
                                 connectionFailedCallback(null);
                             }
